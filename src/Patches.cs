@@ -34,4 +34,27 @@ namespace VelbeVio
             catch (Exception ex) { Plugin.Log.LogError("Adding the golden pizza failed: " + ex); }
         }
     }
+
+    [HarmonyPatch(typeof(MaskedPlayerEnemy), "Start")]
+    internal static class MaskedPatch
+    {
+        [HarmonyPostfix]
+        private static void Postfix(MaskedPlayerEnemy __instance)
+        {
+            if (!Plugin.AllMaskedAreIxrolia.Value) return;
+            try { Dress(__instance, false); }
+            catch (Exception ex) { Plugin.Log.LogError("Dressing a Masked as Ixrolia failed: " + ex); }
+        }
+
+        /// <summary>
+        /// Gives the Masked Ixrolia's body, once: one already dressed keeps his skin, and is only
+        /// marked when Ixrolia brought him.
+        /// </summary>
+        internal static void Dress(MaskedPlayerEnemy masked, bool fromIxrolia)
+        {
+            IxroliaSkin skin = masked.GetComponent<IxroliaSkin>();
+            if (skin != null) { skin.FromIxrolia |= fromIxrolia; return; }
+            masked.gameObject.AddComponent<IxroliaSkin>().Init(masked, fromIxrolia);
+        }
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Unity.Netcode;
 using UnityEngine;
 using VelbeVio;
 using Xunit;
@@ -28,6 +29,14 @@ namespace VelbeVio.Tests
         }
 
         public static Item Vanilla(string name) { return Resources.FindObjectsOfTypeAll<Item>().First(i => i.itemName == name); }
+
+        /// <summary>A Masked spawned as the game spawns enemies; his Start runs on the next frame.</summary>
+        public static MaskedPlayerEnemy SpawnMasked(Vector3 at)
+        {
+            EnemyType type = Resources.FindObjectsOfTypeAll<EnemyType>().Single(e => e.enemyName == "Masked");
+            RoundManager.Instance.SpawnEnemyGameObject(at, 0f, -1, type).TryGet(out var no);
+            return no.GetComponent<MaskedPlayerEnemy>();
+        }
     }
 
     [CollectionDefinition("world", DisableParallelization = true)]
