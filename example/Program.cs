@@ -2,6 +2,7 @@
 // would see. BepInEx/config/modmaker.velbevio.cfg in the working folder decides the outcome.
 using System;
 using System.Linq;
+using GameNetcodeStuff;
 using UnityEngine;
 using VelbeVio;
 using Object = UnityEngine.Object;
@@ -24,3 +25,21 @@ IxroliaSkin skin = masked.GetComponent<IxroliaSkin>();
 Console.WriteLine(skin == null ? "The Masked looks as he always does."
     : "The Masked wears Ixrolia: " + skin.PartCount + " parts, " + (skin.Retargeted ? "fitted to his skeleton" : "rigid")
     + ", his own " + masked.GetComponentsInChildren<Renderer>(true).Count(r => r.forceRenderingOff) + " renderers hidden. " + skin.Report);
+
+// A VelbeVio lies at the local player's feet, spawned as the game spawns scrap; he picks it up and uses it.
+PlayerControllerB player = GameNetworkManager.Instance.localPlayerController;
+var figurine = Object.Instantiate(IxroliaRegistry.Prefab, player.transform.position, Quaternion.identity,
+    RoundManager.Instance.spawnedScrapContainer).GetComponent<GrabbableObject>();
+figurine.NetworkObject.Spawn();
+PizzaSpawner.ForceGrab(player, figurine);
+Engine.Run(1f);
+Console.WriteLine("You hold " + player.currentlyHeldObjectServer.itemProperties.itemName + ": "
+    + player.currentlyHeldObjectServer.itemProperties.toolTips[0]);
+figurine.UseItemOnClient(true);
+Engine.Run(3f);
+
+GrabbableObject held = player.currentlyHeldObjectServer;
+Console.WriteLine(player.isPlayerDead ? "You are dead."
+    : "You are alive, holding " + (held == null ? "nothing" : held.itemProperties.itemName + " worth " + held.scrapValue) + ".");
+foreach (MaskedPlayerEnemy m in Object.FindObjectsOfType<MaskedPlayerEnemy>().Where(m => m.GetComponent<IxroliaSkin>()?.FromIxrolia == true))
+    Console.WriteLine("A Masked wearing Ixrolia stands " + Vector3.Distance(m.transform.position, player.transform.position).ToString("F1") + " m away.");

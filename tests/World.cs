@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
 using VelbeVio;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace VelbeVio.Tests
 {
@@ -28,7 +30,31 @@ namespace VelbeVio.Tests
             new GameObject("StartOfRound").AddComponent<StartOfRound>();
         }
 
+        public static PlayerControllerB Player { get { return GameNetworkManager.Instance.localPlayerController; } }
+
         public static Item Vanilla(string name) { return Resources.FindObjectsOfTypeAll<Item>().First(i => i.itemName == name); }
+
+        /// <summary>A copy of the item's prefab, spawned as the game spawns scrap.</summary>
+        public static GrabbableObject SpawnScrap(GameObject prefab, Vector3 at)
+        {
+            var g = Object.Instantiate(prefab, at, Quaternion.identity, RoundManager.Instance.spawnedScrapContainer).GetComponent<GrabbableObject>();
+            g.NetworkObject.Spawn();
+            return g;
+        }
+
+        /// <summary>A living local player with empty hands, and a VelbeVio put into them.</summary>
+        public static IxroliaItem GiveFigurine()
+        {
+            PlayerControllerB p = Player;
+            p.isPlayerDead = false;
+            p.currentlyHeldObjectServer = null;
+            Array.Clear(p.ItemSlots, 0, p.ItemSlots.Length);
+            var figurine = (IxroliaItem)SpawnScrap(IxroliaRegistry.Prefab, p.transform.position);
+            Assert.True(PizzaSpawner.ForceGrab(p, figurine));
+            Engine.Run(0.5f);
+            Assert.Same(figurine, p.currentlyHeldObjectServer);
+            return figurine;
+        }
 
         /// <summary>A Masked spawned as the game spawns enemies; his Start runs on the next frame.</summary>
         public static MaskedPlayerEnemy SpawnMasked(Vector3 at)
