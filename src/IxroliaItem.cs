@@ -61,7 +61,8 @@ namespace VelbeVio
             if (type == null || RoundManager.Instance == null) { Plugin.Log.LogError("Can't spawn the Masked."); return; }
             for (int i = 0; i < count; i++)
             {
-                Vector3 at = spot + Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f) * Vector3.forward * UnityEngine.Random.Range(0f, Plugin.SpawnRadius.Value);
+                Quaternion towards = Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f);
+                Vector3 at = spot + towards * Vector3.forward * UnityEngine.Random.Range(0f, Plugin.SpawnRadius.Value);
                 RoundManager.Instance.SpawnEnemyGameObject(at, UnityEngine.Random.Range(0f, 360f), -1, type);
             }
         }
@@ -77,6 +78,7 @@ namespace VelbeVio
                 yield return new WaitForSeconds(.1f);
                 foreach (var m in UnityEngine.Object.FindObjectsOfType<MaskedPlayerEnemy>())
                 {
+                    // A metre past the radius, for one that has taken a step on a client.
                     if (!seen.Add(m) || Vector3.Distance(m.transform.position, spot) > Plugin.SpawnRadius.Value + 1f) continue;
                     MaskedPatch.Dress(m, true);
                     count--;

@@ -70,7 +70,7 @@ namespace VelbeVio.Tests
                 Assert.Equal(count, again);
                 Assert.InRange(count, 1, 7);
             }
-            Assert.True(Enumerable.Range(1, 200).Select(s => IxroliaItem.Roll(s, 42, out _)).Distinct().Count() == 2);
+            Assert.Equal(2, Enumerable.Range(1, 200).Select(s => IxroliaItem.Roll(s, 42, out _)).Distinct().Count());
         }
 
         [Fact]
