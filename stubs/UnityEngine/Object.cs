@@ -88,10 +88,10 @@ namespace UnityEngine
             return (T)map[original];
         }
 
-        // The objects are built inactive, so nothing wakes until the whole copy is wired.
+        // Attaching wakes nothing: Copy wakes the whole copy once it is wired.
         static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(src.name) { layer = src.layer, isAsset = true };
+            var go = new GameObject(src.name) { layer = src.layer };
             map[src] = go;
             Transform s = src.transform, t = go.transform;
             map[s] = t;
@@ -104,7 +104,6 @@ namespace UnityEngine
                 map[c] = copy;
             }
             foreach (Transform child in s.children) CopyTree(child.gameObject, map).transform.SetParent(t, false);
-            go.isAsset = false;
             go.activeSelf = src.activeSelf;
             return go;
         }
