@@ -31,6 +31,13 @@ namespace VelbeVio.Tests
             Part head = IxroliaAssets.Parts.Single(p => p.Name == "head");
             float cap = Enumerable.Range(0, head.Pos.Count).Where(i => head.Group[i] == 1).Max(i => head.Pos[i].Y);
             Assert.Equal(cap, IxroliaAssets.ModelHeight);
+            // The cap and the straps lean forward, not sideways: the tip stays on the middle line
+            // and the straps (their 2 x 22 vertices last, each start's pair first) start level.
+            int tip = Enumerable.Range(0, head.Pos.Count).First(i => head.Group[i] == 1 && head.Pos[i].Y == cap);
+            Assert.Equal(0f, head.Pos[tip].X, 4);
+            Assert.True(head.Pos[tip].Z > 0.03f);
+            int n = head.Pos.Count;
+            Assert.Equal(head.Pos[n - 44].Y + head.Pos[n - 43].Y, head.Pos[n - 22].Y + head.Pos[n - 21].Y, 4);
             Assert.Equal(0.30f, IxroliaAssets.Figurine.bounds.size.y, 3);
         }
 

@@ -293,8 +293,9 @@ namespace VelbeVio.Model
             float pitch = -0.12217305f;
             V3 pivot = new V3(c.X, capY, c.Z);
             float cp = (float)Math.Cos(pitch), sp = (float)Math.Sin(pitch);
-            // Rotates X and Y about pivot by pitch (about -7°); Z is left unchanged.
-            Func<V3, V3> pitchFn = v => { V3 dvp = v - pivot; return pivot + new V3(dvp.X * cp - dvp.Y * sp, dvp.X * sp + dvp.Y * cp, dvp.Z); }; // lean forward
+            // Rotates Z and Y about pivot by pitch (about -7°), so the top moves to +Z and the
+            // front dips; X is left unchanged.
+            Func<V3, V3> pitchFn = v => { V3 dvp = v - pivot; return pivot + new V3(dvp.X, dvp.Z * sp + dvp.Y * cp, dvp.Z * cp - dvp.Y * sp); }; // lean forward
             int bs = p.Pos.Count;
             foreach (int side in new[] { +1, -1 })
             {
