@@ -235,7 +235,7 @@ namespace VelbeVio
             }
             LastBoneDump = dump.ToString();
 
-            var idxByCaged = new Dictionary<string, int>();
+            var idxBySlot = new Dictionary<string, int>();
             var missing = new List<string>();
             foreach (var kv in Names)
             {
@@ -245,21 +245,21 @@ namespace VelbeVio
                     int j;
                     if (idx.TryGetValue(n, out j)) { slot = j; break; }
                 }
-                idxByCaged[kv.Key] = slot;
+                idxBySlot[kv.Key] = slot;
                 // Neck, spine and the toes are optional and are filled in or tolerated below. Any
                 // other unmatched slot aborts the fit.
                 if (slot < 0 && kv.Key != "neck" && kv.Key != "spine" && !kv.Key.StartsWith("toe"))
                     missing.Add(kv.Key);
             }
             if (missing.Count > 0) throw new Exception("missing " + string.Join(",", missing.ToArray()));
-            if (idxByCaged["spine"] < 0) idxByCaged["spine"] = idxByCaged["hips"];
-            if (idxByCaged["neck"] < 0) idxByCaged["neck"] = idxByCaged["head"];
+            if (idxBySlot["spine"] < 0) idxBySlot["spine"] = idxBySlot["hips"];
+            if (idxBySlot["neck"] < 0) idxBySlot["neck"] = idxBySlot["head"];
 
             Func<string, Vector3> P = delegate(string key)
             {
                 // The inverse bind pose takes the bone's origin into mesh space, giving where that
                 // bone sat at rest in the masked mesh.
-                return bind[idxByCaged[key]].inverse.MultiplyPoint3x4(Vector3.zero);
+                return bind[idxBySlot[key]].inverse.MultiplyPoint3x4(Vector3.zero);
             };
 
             Vector3 u = (P("head") - P("hips")).normalized;
@@ -292,7 +292,7 @@ namespace VelbeVio
                 if (EndOf.ContainsKey(part.Bone))
                 {
                     string child = EndOf[part.Bone];
-                    bi = idxByCaged[part.Bone];
+                    bi = idxBySlot[part.Bone];
                     Vector3 A = IxroliaAssets.U(part.A), B = IxroliaAssets.U(part.B);
                     Vector3 dirC = (B - A).normalized;
                     float lengthC = (B - A).magnitude;
@@ -301,7 +301,7 @@ namespace VelbeVio
                     float stretch = 1f;
                     // A missing far slot (toes are optional) leaves the piece unrotated and
                     // unstretched, with R and scale only.
-                    if (idxByCaged[child] >= 0)
+                    if (idxBySlot[child] >= 0)
                     {
                         Vector3 PB = P(child);
                         derot = Quaternion.FromToRotation(R * dirC, (PB - PA).normalized);
@@ -339,7 +339,7 @@ namespace VelbeVio
                         anchorG = P("head");
                     }
                     // Every part bone other than hips, spine or neck is hung on the head slot.
-                    bi = idxByCaged[part.Bone == "hips" ? "hips" : part.Bone == "spine" ? "spine" : part.Bone == "neck" ? "neck" : "head"];
+                    bi = idxBySlot[part.Bone == "hips" ? "hips" : part.Bone == "spine" ? "spine" : part.Bone == "neck" ? "neck" : "head"];
                     float ss = scale;
                     T = delegate(Vector3 c)
                     {
@@ -387,11 +387,11 @@ namespace VelbeVio
                 built.Add(new Built { Bone = bi, Mesh = m, Name = part.Name });
             }
 
-            report = "Fitted to skeleton: hips=" + bones[idxByCaged["hips"]].name
-                + " spine=" + bones[idxByCaged["spine"]].name
-                + " head=" + bones[idxByCaged["head"]].name
-                + " arm=" + bones[idxByCaged["upperarm.L"]].name
-                + " leg=" + bones[idxByCaged["thigh.L"]].name
+            report = "Fitted to skeleton: hips=" + bones[idxBySlot["hips"]].name
+                + " spine=" + bones[idxBySlot["spine"]].name
+                + " head=" + bones[idxBySlot["head"]].name
+                + " arm=" + bones[idxBySlot["upperarm.L"]].name
+                + " leg=" + bones[idxBySlot["thigh.L"]].name
                 + " scale=" + scale.ToString("F3")
                 + " torsoStretch=" + tstretch.ToString("F2")
                 + " forward=" + right.ToString("F2")
