@@ -265,11 +265,11 @@ namespace VelbeVio
             Vector3 u = (P("head") - P("hips")).normalized;
             Vector3 r = (P("thigh.R") - P("thigh.L"));
             r = r - u * Vector3.Dot(r, u);
-            Vector3 fwd = r.normalized;
-            Vector3 right = Vector3.Cross(fwd, u).normalized;
+            Vector3 right = r.normalized;
+            Vector3 forward = Vector3.Cross(right, u).normalized;
             // The result sends model x to the thigh.L-to-thigh.R direction with the up part
             // removed, and model y to u.
-            Quaternion R = Quaternion.LookRotation(right, u);
+            Quaternion R = Quaternion.LookRotation(forward, u);
 
             // ---- overall size: tape measure, head to the centre of the feet
             Rig rig = IxroliaAssets.Rig;
@@ -394,7 +394,7 @@ namespace VelbeVio
                 + " leg=" + bones[idxBySlot["thigh.L"]].name
                 + " scale=" + scale.ToString("F3")
                 + " torsoStretch=" + tstretch.ToString("F2")
-                + " forward=" + right.ToString("F2")
+                + " forward=" + forward.ToString("F2")
                 + " up=" + u.ToString("F2");
             return built;
         }
