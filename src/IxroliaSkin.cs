@@ -310,16 +310,15 @@ namespace VelbeVio
                         stretch = Mathf.Clamp((PB - PA).magnitude / (scale * lengthC), 0.4f, 2.5f);
                     }
                     Quaternion QR = derot * R;
-                    float kk = stretch, ss = scale;
                     T = delegate(Vector3 c)
                     {
                         Vector3 d = c - A;
                         float a = Vector3.Dot(d, dirC);
                         // Only the part of the offset that runs along the segment axis is
-                        // stretched by kk. The part across the axis keeps its size, then
-                        // everything is scaled by ss. For example, with a = 0.1, kk = 1.2 and ss =
-                        // 0.8, the point lands 0.096 along the masked segment.
-                        return PA + QR * (dirC * (a * kk) + (d - dirC * a)) * ss;
+                        // stretched by stretch. The part across the axis keeps its size, then
+                        // everything is scaled by scale. For example, with a = 0.1, stretch = 1.2
+                        // and scale = 0.8, the point lands 0.096 along the masked segment.
+                        return PA + QR * (dirC * (a * stretch) + (d - dirC * a)) * scale;
                     };
                     partRot = QR;
                 }
@@ -340,12 +339,11 @@ namespace VelbeVio
                     }
                     // Every part bone other than hips, spine or neck is hung on the head slot.
                     bi = idxBySlot[part.Bone == "hips" ? "hips" : part.Bone == "spine" ? "spine" : part.Bone == "neck" ? "neck" : "head"];
-                    float ss = scale;
                     T = delegate(Vector3 c)
                     {
                         Vector3 d = c - anchorC;
                         // Only the model's vertical axis takes kv, and kv is 1 for head pieces.
-                        return anchorG + R * new Vector3(d.x * ss, d.y * ss * kv, d.z * ss);
+                        return anchorG + R * new Vector3(d.x * scale, d.y * scale * kv, d.z * scale);
                     };
                     partRot = R;
                 }
