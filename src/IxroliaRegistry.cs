@@ -149,9 +149,6 @@ namespace VelbeVio
             // sits at 0.18.
             GameObject prefab = CloneTemplate(src, "VelbeVioScrap", typeof(IxroliaItem), IxroliaAssets.Figurine, IxroliaAssets.Material,
                 new Vector3(0.20f, h, 0.18f), new Vector3(0f, h * 0.5f, 0f), "VelbeVio", h * 0.6f, out GrabbableObject g);
-            // The cast holds because the source is exactly PhysicsProp, so CloneTemplate always
-            // adds a IxroliaItem.
-            var tw = (IxroliaItem)g;
 
             // A copy of the source descriptor, so the vanilla item stays untouched and unset
             // fields inherit from it.
@@ -184,8 +181,8 @@ namespace VelbeVio
             it.rotationOffset = new Vector3(87.4f, 104.9f, 2.7f);
             // The copied fields still point at the source item; this points the component at the
             // new one.
-            tw.itemProperties = it;
-            tw.grabbable = true;
+            g.itemProperties = it;
+            g.grabbable = true;
 
             SetNetworkHash(prefab, NetworkHash);
             Item = it;
