@@ -144,7 +144,7 @@ namespace VelbeVio
             SourceItemName = src.itemName;
 
             // bounding box spanning the figurine: 20 wide x 18 deep x 30 tall
-            float h = 0.30f;
+            float h = IxroliaAssets.FigurineHeight;
             // The box centre is at h/2, so the box spans y 0 to 0.30 above the root; the scan node
             // sits at 0.18.
             GameObject prefab = CloneTemplate(src, "VelbeVioScrap", typeof(IxroliaItem), IxroliaAssets.Figurine, IxroliaAssets.Material,
