@@ -7,7 +7,7 @@ namespace VelbeVio.Model
     /// <summary>Joins the Ixrolia rig into per-bone skinned shells and UV-paints them onto the atlas.</summary>
     public static class IxroliaBuilder
     {
-        private const float Deg = 0.017453292f;   // Mathf.Deg2Rad
+        private const float Deg = Mathf.Deg2Rad;
 
         /// <summary>
         /// Body, neck and shoe profiles use fixed heights, so they do not follow the rig; limbs and
