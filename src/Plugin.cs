@@ -7,10 +7,7 @@ using UnityEngine;
 
 namespace VelbeVio
 {
-    /// <summary>
-    /// These strings must match the Guid, Name and Version constants below.
-    /// </summary>
-    [BepInPlugin("modmaker.velbevio", "VelbeVioMod", "1.1.0")]
+    [BepInPlugin(Guid, Name, Version)]
     public class Plugin : BaseUnityPlugin
     {
         public const string Guid = "modmaker.velbevio";
@@ -58,7 +55,7 @@ namespace VelbeVio
 
             // Applies every Harmony patch class in this assembly.
             new Harmony(Guid).PatchAll(System.Reflection.Assembly.GetExecutingAssembly());
-            Log.LogInfo("VelbeVioMod " + Version + " loaded. Atlas: " + (IxroliaAssets.Atlas != null ? "OK" : "MISSING") + ", model parts: " + IxroliaAssets.Parts.Count);
+            Log.LogInfo(Name + " " + Version + " loaded. Atlas: " + (IxroliaAssets.Atlas != null ? "OK" : "MISSING") + ", model parts: " + IxroliaAssets.Parts.Count);
         }
     }
 
