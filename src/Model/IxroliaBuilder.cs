@@ -223,7 +223,7 @@ namespace VelbeVio.Model
             float earLine = c.Y + ry * 0.10f;                      // sides below it are skin, above it hair
             Func<V3, float, float, float[]> headUV = (pos, th, t) =>
                 new[] { Atlas.Face.U((pos.X - (c.X - rx)) / (2 * rx)), Atlas.Face.V((pos.Y - (c.Y - ry)) / (faceTop - (c.Y - ry))) };
-            Func<V3, float, float, float[]> realm = (pos, th, t) =>
+            Func<V3, float, float, float[]> skinOrHairUV = (pos, th, t) =>
             {
                 // Wrap folds the angle into ±π, so 290° reads as -70°. Up to 112° from the front
                 // the lower half is skin; the rear 136° is all hair.
@@ -235,7 +235,7 @@ namespace VelbeVio.Model
             // ±1.2217305 rad is ±70°. The face band and the rest of the turn (70° to 290°) share
             // these edge angles, with 16 and 24 columns of about 9° each.
             Loft(p, 0, c.X, c.Z, ys, rxs, rzs, -1.2217305f, 1.2217305f, 16, headUV);
-            Loft(p, 0, c.X, c.Z, ys, rxs, rzs, 1.2217305f, 5.061455f, 24, realm);
+            Loft(p, 0, c.X, c.Z, ys, rxs, rzs, 1.2217305f, 5.061455f, 24, skinOrHairUV);
 
             // baseball cap (group 1): cone-shaped dome on the upper head
             float capY = c.Y + ry * 0.55f;
